@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TorvoTec
+{
+    public partial class App : Application
+    {
+    }
+}
