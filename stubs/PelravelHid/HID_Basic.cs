@@ -90,7 +90,7 @@ namespace PelravelHid
         {
             lock (Lock)
             {
-                if (!IsPanel(device))
+                if (!IsDevice(device, PanelPid))
                 {
                     return 0;
                 }
@@ -131,7 +131,7 @@ namespace PelravelHid
         {
             lock (Lock)
             {
-                if (!IsPanel(device) || Replies.Count == 0)
+                if (!IsDevice(device, PanelPid) || Replies.Count == 0)
                 {
                     return 0;
                 }
@@ -149,7 +149,7 @@ namespace PelravelHid
         {
             lock (Lock)
             {
-                if (!IsPanel(device))
+                if (!IsDevice(device, PanelPid))
                 {
                     return 0;
                 }
@@ -168,7 +168,7 @@ namespace PelravelHid
         {
             lock (Lock)
             {
-                if (!IsPanel(device))
+                if (!IsDevice(device, PanelPid))
                 {
                     return 0;
                 }
@@ -181,8 +181,7 @@ namespace PelravelHid
         {
             lock (Lock)
             {
-                ushort pid;
-                return IsOpen(device, out pid) && pid == McuPid ? 1 : 0;
+                return IsDevice(device, McuPid) ? 1 : 0;
             }
         }
 
@@ -190,8 +189,7 @@ namespace PelravelHid
         {
             lock (Lock)
             {
-                ushort pid;
-                return IsOpen(device, out pid) && pid == McuPid ? 1 : 0;
+                return IsDevice(device, McuPid) ? 1 : 0;
             }
         }
 
@@ -200,10 +198,10 @@ namespace PelravelHid
             return Handles.TryGetValue((long)device, out pid) && Directory.Exists(PanelDir);
         }
 
-        private static bool IsPanel(IntPtr device)
+        private static bool IsDevice(IntPtr device, ushort pid)
         {
-            ushort pid;
-            return IsOpen(device, out pid) && pid == PanelPid;
+            ushort openPid;
+            return IsOpen(device, out openPid) && openPid == pid;
         }
 
         private static byte[] ReadPanelFile(string name, int count)
