@@ -289,6 +289,8 @@ namespace TorvoTec
         public bool CloseDevice()
         {
             int ret = HID_Basic.CloseDevice(device);
+            HID_Basic.CloseDevice(device_NUC126);
+            device_NUC126 = IntPtr.Zero;
             HeartBeat_Stop();
             Timer_ReConnect_Stop();
             IsConnected_4483 = false;
@@ -309,11 +311,14 @@ namespace TorvoTec
             id_FlashVersion = 0;
 
             byte[] src = new byte[4];
-            ret = HMI_SetInfo((byte)CMD.GET_DEV_ID, (uint)CMD_LENGTH.GET_DEV_ID_LENGTH, src);
             byte id;
             uint length;
             byte[] data;
-            ret &= HMI_GetInfo(out id, out length, out data);
+            lock (Lock_HID)
+            {
+                ret = HMI_SetInfo((byte)CMD.GET_DEV_ID, (uint)CMD_LENGTH.GET_DEV_ID_LENGTH, src);
+                ret &= HMI_GetInfo(out id, out length, out data);
+            }
             if (id != (byte)CMD.GET_DEV_ID_R || length != (uint)CMD_LENGTH.GET_DEV_ID_R_LENGTH)
             {
                 return false;
@@ -365,11 +370,14 @@ namespace TorvoTec
             }
 
             byte[] src = new byte[4];
-            ret = HMI_SetInfo((byte)CMD.GET_DEV_INFO, (uint)CMD_LENGTH.GET_DEV_INFO_LENGTH, src);
             byte id;
             uint length;
             byte[] data;
-            ret &= HMI_GetInfo(out id, out length, out data);
+            lock (Lock_HID)
+            {
+                ret = HMI_SetInfo((byte)CMD.GET_DEV_INFO, (uint)CMD_LENGTH.GET_DEV_INFO_LENGTH, src);
+                ret &= HMI_GetInfo(out id, out length, out data);
+            }
             if (id != (byte)CMD.GET_DEV_INFO_R || length != (uint)CMD_LENGTH.GET_DEV_INFO_R_LENGTH)
             {
                 return false;
@@ -378,6 +386,7 @@ namespace TorvoTec
             fwVer = ((uint)((data[0]) + (data[1] << 8) + (data[2] << 16) + (data[3] << 24)));
             backLight = ((uint)((data[4]) + (data[5] << 8) + (data[6] << 16) + (data[7] << 24)));
             lcmDir = ((uint)((data[8]) + (data[9] << 8) + (data[10] << 16) + (data[11] << 24)));
+            statusCode = ((uint)((data[12]) + (data[13] << 8) + (data[14] << 16) + (data[15] << 24)));
 
             return ret;
         }
@@ -452,7 +461,7 @@ namespace TorvoTec
             bool ret = false;
             byte[] src = new byte[3] { (byte)'M', (byte)'S', (byte)'I' };
             ret = HMI_SendFileNode(3, "HMI_FW_Setting.ini");
-            ret = HMI_StartSendData(src, 3);
+            ret &= HMI_StartSendData(src, 3);
             if (ret == false)
             {
                 return false;
@@ -464,7 +473,7 @@ namespace TorvoTec
             bool ret = false;
             byte[] src = new byte[3] { (byte)'M', (byte)'S', (byte)'I' };
             ret = HMI_SendFileNode(3, "HMI_FW_Mode.ini");
-            ret = HMI_StartSendData(src, 3);
+            ret &= HMI_StartSendData(src, 3);
             if (ret == false)
             {
                 return false;
@@ -773,7 +782,7 @@ namespace TorvoTec
             DateTimeOffset dtOffset = new DateTimeOffset(DateTime.UtcNow);
             Int64 unixTime = dtOffset.ToUnixTimeSeconds();
             //to correct uct time when run SetDeviceTime
-            int jetLag = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
+            float jetLag = (float)TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours;
             ret &= SetDeviceTime(unixTime);
             ret &= SendHostTime(hourFormat, jetLag, unixTime);
             ret &= SetDisplayMode((byte)enum_Modes.Clock, slidhShow, 10, screen);
@@ -1030,7 +1039,7 @@ namespace TorvoTec
                     if (ret == true)
                     {
                         ret = HMI_SendFileNode(fileLength, NodeName);
-                        ret = HMI_StartSendData(fileBuffer, (uint)fileLength);
+                        ret &= HMI_StartSendData(fileBuffer, (uint)fileLength);
                     }
                 }
                 Is4483Busy = false;
@@ -1552,7 +1561,7 @@ namespace TorvoTec
             {
                 return false;
             }
-            bool ret = false;
+            bool ret = true;
             string Extensions = Path.GetExtension(appPath);
             string currentPackageIndex = "";
             string appIconPath = "M8-S0-O-R0121.jpg";
@@ -1605,23 +1614,23 @@ namespace TorvoTec
 
             if (isEXECode)
             {
-                UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_exe.jpg", appIconPath);
+                ret &= UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_exe.jpg", appIconPath);
                 Thread.Sleep(500);
-                UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_exe_select.jpg", appIconPath_Select);
+                ret &= UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_exe_select.jpg", appIconPath_Select);
                 Thread.Sleep(500);
             }
             else if (isURL)
             {
-                UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_web.jpg", appIconPath);
+                ret &= UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_web.jpg", appIconPath);
                 Thread.Sleep(500);
-                UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_web_select.jpg", appIconPath_Select);
+                ret &= UpdateFile(ImagePath + currentPackageIndex + "\\main_adv_btn_web_select.jpg", appIconPath_Select);
                 Thread.Sleep(500);
             }
             else
             {
-                DeleteFileNode(appIconPath);
+                ret &= DeleteFileNode(appIconPath);
                 Thread.Sleep(500);
-                DeleteFileNode(appIconPath_Select);
+                ret &= DeleteFileNode(appIconPath_Select);
                 Thread.Sleep(500);
             }
             return ret;
@@ -1747,6 +1756,7 @@ namespace TorvoTec
                 IsConnected_7D26 = false;
                 if (HID_Basic.IsDeviceConnect(VID_7D26_2, PID_7D26_2, 0, 0) == 1)  //連上裝置
                 {
+                    HID_Basic.CloseDevice(device_NUC126);
                     device_NUC126 = HID_Basic.openMyDevice_Overlapped(VID_7D26_2, PID_7D26_2, 0, 0, 1);
                     if (device_NUC126 != IntPtr.Zero)
                     {
@@ -1764,6 +1774,7 @@ namespace TorvoTec
                 {
                     return;
                 }
+                HID_Basic.CloseDevice(device);
                 device = HID_Basic.openMyDevice_Read(USB_VID, USB_PID, 0, 0, 1);
                 if (device != IntPtr.Zero)
                 {

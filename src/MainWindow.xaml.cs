@@ -410,16 +410,16 @@ namespace TorvoTec
         }
 
         /// <summary>
-        /// Parses all four version strings as decimal integers and adds to Updatable rather than
-        /// resetting it. Example: device firmware 10 against file 12 adds 1, and a data version
-        /// 00011 against 00012 with firmware not newer than the file adds 2, giving 3. When the
-        /// device firmware is newer than the file, neither update is flagged.
+        /// Parses the firmware versions as hex and the data versions as decimal integers, and adds
+        /// to Updatable rather than resetting it. Example: device firmware 1A against file 20 adds 1,
+        /// and a data version 00011 against 00012 with firmware not newer than the file adds 2, giving
+        /// 3. When the device firmware is newer than the file, neither update is flagged.
         /// </summary>
         private byte CheckUpdate()
         {
-            int Objective_Version_4483 = Convert.ToInt32(Binfile_Version_4483);
+            uint Objective_Version_4483 = Convert.ToUInt32(Binfile_Version_4483, 16);
             int Objective_Version_Flash = Convert.ToInt32(Binfile_Version_Flash);
-            int Current_Version_4483_int = Convert.ToInt32(Current_Version_4483);
+            uint Current_Version_4483_int = Convert.ToUInt32(Current_Version_4483, 16);
             int Current_Version_Flash_int = Convert.ToInt32(Current_Version_Flash);
 
 
@@ -452,7 +452,7 @@ namespace TorvoTec
             CRegistry.SetKeyValue("", "LED Version", Current_Version_4483 + "_" + Current_Version_Flash, Microsoft.Win32.RegistryValueKind.String);
 
             Version AppVersion = Assembly.GetExecutingAssembly().GetName().Version;
-            string AppVer = $"{AppVersion.Major}.{AppVersion.MajorRevision}.{AppVersion.Minor}.{AppVersion.MinorRevision:00}";
+            string AppVer = $"{AppVersion.Major}.{AppVersion.Minor}.{AppVersion.Build}.{AppVersion.Revision:00}";
 
             CRegistry.SetKeyValue("", "Tool Version", AppVer, Microsoft.Win32.RegistryValueKind.String);
         }

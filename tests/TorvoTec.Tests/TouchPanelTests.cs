@@ -74,6 +74,24 @@ namespace TorvoTec.Tests
             Assert.True(device.GetFlashVersion(out flashVer));
             Assert.Equal("20240101", fwVer.ToString("X"));
             Assert.Equal("00011", flashVer.ToString("D5"));
+
+            // The heartbeat asks for the device info while the window asks for the versions.
+            bool infoRead = true, versionRead = true;
+            Thread heartbeat = new Thread(() =>
+            {
+                uint fw, light, dir, status;
+                for (int i = 0; i < 5000; i++)
+                {
+                    infoRead &= device.GetDeviceInfo(out fw, out light, out dir, out status);
+                }
+            });
+            heartbeat.Start();
+            for (int i = 0; i < 5000; i++)
+            {
+                versionRead &= device.GetFlashVersion(out flashVer) && flashVer == 11;
+            }
+            heartbeat.Join();
+            Assert.True(infoRead && versionRead);
         }
 
         [Fact]
