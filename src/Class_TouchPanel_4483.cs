@@ -776,7 +776,7 @@ namespace TorvoTec
             }
 
             byte[] screen = new byte[10];
-            byte slidhShow = 0;
+            byte slideShow = 0;
             screen[clockType] = 1;
 
             DateTimeOffset dtOffset = new DateTimeOffset(DateTime.UtcNow);
@@ -785,7 +785,7 @@ namespace TorvoTec
             float jetLag = (float)TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours;
             ret &= SetDeviceTime(unixTime);
             ret &= SendHostTime(hourFormat, jetLag, unixTime);
-            ret &= SetDisplayMode((byte)enum_Modes.Clock, slidhShow, 10, screen);
+            ret &= SetDisplayMode((byte)enum_Modes.Clock, slideShow, 10, screen);
             return ret;
         }
         /// <summary>
@@ -838,10 +838,10 @@ namespace TorvoTec
         internal bool SwitchMode_Weather()
         {
             byte[] screen = new byte[1];
-            byte slidhShow = 0;
+            byte slideShow = 0;
             screen[0] = 1;
 
-            return SetDisplayMode((byte)enum_Modes.Weather, slidhShow, 1, screen);
+            return SetDisplayMode((byte)enum_Modes.Weather, slideShow, 1, screen);
         }
 
         public bool SendHostWeather(float temperature, float uv, short humidity, float probabilityPrecipitation, short weather)
@@ -912,9 +912,9 @@ namespace TorvoTec
         internal bool SwitchMode_MainMenu()
         {
             byte[] screen = new byte[1];
-            byte slidhShow = 0;
+            byte slideShow = 0;
             screen[0] = 1;
-            return SetDisplayMode((byte)enum_Modes.MainMenu, slidhShow, 1, screen);
+            return SetDisplayMode((byte)enum_Modes.MainMenu, slideShow, 1, screen);
         }
         #endregion
 
@@ -939,17 +939,17 @@ namespace TorvoTec
         internal bool SwitchMode_Image(int imageIndex = 7)
         {
             byte[] screen = new byte[8];
-            byte slidhShow = 0;
+            byte slideShow = 0;
             screen[imageIndex] = 1;
-            return SetDisplayMode((byte)enum_Modes.Image, slidhShow, 8, screen);
+            return SetDisplayMode((byte)enum_Modes.Image, slideShow, 8, screen);
         }
 
         internal bool SwitchMode_Video(int imageIndex = 7)
         {
             byte[] screen = new byte[8];
-            byte slidhShow = 0;
+            byte slideShow = 0;
             screen[imageIndex] = 1;
-            return SetDisplayMode((byte)enum_Modes.Image, slidhShow, 8, screen);
+            return SetDisplayMode((byte)enum_Modes.Image, slideShow, 8, screen);
         }
 
         /// <summary>
@@ -1151,12 +1151,12 @@ namespace TorvoTec
         {
             byte[] parameter = new byte[55];
 
-            Byte[] nodeNameByte = Encoding.ASCII.GetBytes(message);
-            if (nodeNameByte.Length > 46)
+            Byte[] messageBytes = Encoding.ASCII.GetBytes(message);
+            if (messageBytes.Length > 46)
             {
                 return false;
             }
-            Array.Copy(nodeNameByte, 0, parameter, 0, nodeNameByte.Length);
+            Array.Copy(messageBytes, 0, parameter, 0, messageBytes.Length);
 
             return HMI_SetInfo((byte)CMD.SEND_HOST_MSG, (uint)CMD_LENGTH.SEND_HOST_MSG_LENGTH, parameter);
         }
@@ -1262,7 +1262,7 @@ namespace TorvoTec
         {
             bool ret = true;
             byte[] screen = new byte[2];
-            byte slidhShow = 0;
+            byte slideShow = 0;
             if (bannerDirection == 0)
             {
                 screen[0] = (byte)style;
@@ -1272,7 +1272,7 @@ namespace TorvoTec
                 screen[1] = (byte)style;
             }
 
-            ret &= SetDisplayMode((byte)enum_Modes.Banner, slidhShow, 2, screen);
+            ret &= SetDisplayMode((byte)enum_Modes.Banner, slideShow, 2, screen);
             Thread.Sleep(100);
             ret &= UploadBannerWords(bannerDirection, fanDirection, speed, bannerfileName);
             return ret;
@@ -1739,7 +1739,7 @@ namespace TorvoTec
             ushort vid, pid;
             vid = 0;
             pid = 0;
-            UInt16 mkt = 0;
+            UInt16 rev = 0;
             ushort VID_7D26, PID_7D26, REV_7D26;
             VID_7D26 = 0;
             PID_7D26 = 0;
@@ -1765,7 +1765,7 @@ namespace TorvoTec
                 }
             }
 
-            if (HID_Basic.GetAttributes(device, ref vid, ref pid, ref mkt) != 1 ||
+            if (HID_Basic.GetAttributes(device, ref vid, ref pid, ref rev) != 1 ||
                 vid != USB_VID)
             {
                 IsConnected_4483 = false;
@@ -1785,30 +1785,30 @@ namespace TorvoTec
         }
 
         TimerCallback callback;
-        Timer Timer_5s;
+        Timer Timer_ReConnect;
         public void Timer_ReConnect_Start()
         {
-            if (Timer_5s != null)
+            if (Timer_ReConnect != null)
             {
-                Timer_5s.Dispose();
+                Timer_ReConnect.Dispose();
             }
             if (Timer_Controllable != null)
             {
                 Timer_Controllable.Dispose();
             }
             callback = new TimerCallback(Timer_ReConnect_Task);
-            Timer_5s = new System.Threading.Timer(callback, null, 1000, 1000);
+            Timer_ReConnect = new System.Threading.Timer(callback, null, 1000, 1000);
 
             callback_Controllable = new TimerCallback(Timer_Controllable_Task);
             Timer_Controllable = new System.Threading.Timer(callback_Controllable, null, -1, -1);
         }
         public void Timer_ReConnect_Stop()
         {
-            if (Timer_5s != null)
+            if (Timer_ReConnect != null)
             {
-                Timer_5s.Change(-1, -1);
-                Timer_5s.Dispose();
-                Timer_5s = null;
+                Timer_ReConnect.Change(-1, -1);
+                Timer_ReConnect.Dispose();
+                Timer_ReConnect = null;
                 Thread.Sleep(1);
             }
         }

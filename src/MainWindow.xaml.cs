@@ -87,12 +87,12 @@ namespace TorvoTec
             TextBlock_APVersion.Text = this.GetType().Assembly.GetName().Version.ToString();
             // Subscriptions are made before Init so that connect and progress events raised by the
             // device are not missed.
-            device_4483.Event_UpdateFile += FWUpdateEventHanlder;
+            device_4483.Event_UpdateFile += FWUpdateEventHandler;
             FWUpdateWorker_FW.DoWork += UpdateTask_FW;
-            FWUpdateWorker_FW.RunWorkerCompleted += FWUpdateCompletedEventHanlder_FW;
+            FWUpdateWorker_FW.RunWorkerCompleted += FWUpdateCompletedEventHandler_FW;
             FWUpdateWorker_Flash.DoWork += UpdateTask_Flash;
-            FWUpdateWorker_Flash.RunWorkerCompleted += FWUpdateCompletedEventHanlder_Flash;
-            device_4483.Event_On4483ConnectChanged += Hanlder_On4483ConnectChanged;
+            FWUpdateWorker_Flash.RunWorkerCompleted += FWUpdateCompletedEventHandler_Flash;
+            device_4483.Event_On4483ConnectChanged += Handler_On4483ConnectChanged;
             device_4483.Init();
 
 
@@ -273,7 +273,7 @@ namespace TorvoTec
         /// The device may raise this off the UI thread, so all UI work is posted through the
         /// Dispatcher.
         /// </summary>
-        private void Hanlder_On4483ConnectChanged(object sender, EventArgs e)
+        private void Handler_On4483ConnectChanged(object sender, EventArgs e)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -331,10 +331,10 @@ namespace TorvoTec
         {
             bool result = true;
 
-            uint devicever, FWver, Flashver, bootver;
+            uint devicever, backLight, lcmDir, statusCode;
             int Dataver;
             // The non-short-circuit & makes GetFlashVersion run even when GetDeviceInfo fails.
-            result = result & device_4483.GetDeviceInfo(out devicever, out FWver, out Flashver, out bootver);
+            result = result & device_4483.GetDeviceInfo(out devicever, out backLight, out lcmDir, out statusCode);
             result = result & device_4483.GetFlashVersion(out Dataver);
 
             // The firmware version is shown in hex, for example 0x12345678 as "12345678", and the
@@ -457,7 +457,7 @@ namespace TorvoTec
             CRegistry.SetKeyValue("", "Tool Version", AppVer, Microsoft.Win32.RegistryValueKind.String);
         }
 
-        private void FWUpdateEventHanlder(object sender, EventArgs e)
+        private void FWUpdateEventHandler(object sender, EventArgs e)
         {
             // The device passes the progress value as the sender; anything other than a boxed int
             // throws here.
@@ -484,8 +484,8 @@ namespace TorvoTec
                 // wait for device connect
                 if (device_4483.IsConnected_4483)
                 {
-                    uint devicever, FWver, Flashver, bootver;
-                    device_4483.GetDeviceInfo(out devicever, out FWver, out Flashver, out bootver);
+                    uint devicever, backLight, lcmDir, statusCode;
+                    device_4483.GetDeviceInfo(out devicever, out backLight, out lcmDir, out statusCode);
 
                     if (devicever.ToString("X") == Binfile_Version_4483)
                     {
@@ -541,7 +541,7 @@ namespace TorvoTec
         /// holds the value from the last CheckVersion, so after a successful flash the data button
         /// is enabled only once a reconnect refreshes that value.
         /// </summary>
-        private void FWUpdateCompletedEventHanlder_FW(object sender, EventArgs e)
+        private void FWUpdateCompletedEventHandler_FW(object sender, EventArgs e)
         {
             ProgressBar_FWUpdate.Value = 100;
             log.Log_Write("// FW update UI - Completed");
@@ -556,7 +556,7 @@ namespace TorvoTec
                                 Button_UpdateFlash.IsEnabled = true;
         }
 
-        private void FWUpdateCompletedEventHanlder_Flash(object sender, EventArgs e)
+        private void FWUpdateCompletedEventHandler_Flash(object sender, EventArgs e)
         {
             ProgressBar_FWUpdate.Value = 100;
             log.Log_Write("// FW update UI - Completed");
