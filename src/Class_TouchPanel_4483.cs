@@ -1196,7 +1196,7 @@ namespace TorvoTec
             byte[] bufferOutReport = new byte[HMI_PACKET_SIZE];
 
 
-            ret = HMI_SetInfo((byte)CMD.HMI_SEND_FILE_DATA_START, (uint)nNumberOfBytesToWrite, parameter);
+            ret = HMI_SetInfo((byte)CMD.HMI_SEND_FILE_DATA_START, nNumberOfBytesToWrite, parameter);
 
 
             SendingFileNodeFlag = false;

@@ -83,7 +83,6 @@ namespace TorvoTec
         {
             log.Log_Write("//==================== Start 4483 Update Tool ====================//");
             InitializeComponent();
-            string[] parameter = System.Environment.GetCommandLineArgs();
             TextBlock_APVersion.Text = this.GetType().Assembly.GetName().Version.ToString();
             // Subscriptions are made before Init so that connect and progress events raised by the
             // device are not missed.
@@ -97,9 +96,8 @@ namespace TorvoTec
 
 
             // check UI show or not
-            int argv = Array.IndexOf(parameter, "-v");
-            int argf = Array.IndexOf(parameter, "-f");
-            int argt = Array.IndexOf(parameter, "-t");
+            int argv = Array.IndexOf(pargs, "-v");
+            int argf = Array.IndexOf(pargs, "-f");
 
             bool normalOpen = (argv == -1) && (argf == -1);
 
@@ -175,9 +173,8 @@ namespace TorvoTec
             // results are reported through the registry instead.
             if (!normalOpen)
             {
-                int result = 1;
                 Close();
-                Environment.Exit(result);
+                Environment.Exit(1);
             }
         }
 
@@ -195,7 +192,6 @@ namespace TorvoTec
         {
             int argv = Array.IndexOf(pargs, "-v");
             int argf = Array.IndexOf(pargs, "-f");
-            int argt = Array.IndexOf(pargs, "-t");
 
             bool normalOpen = (argv == -1) && (argf == -1);
 
