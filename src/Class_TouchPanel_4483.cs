@@ -218,10 +218,10 @@ namespace TorvoTec
 
         #region 訊號公用變數
         private const int HidDataLength = 64;
-        private byte[] OutputReportBuffer = new byte[64];
-        private byte[] InputReportBuffer = new byte[64];
-        private byte[] InputReportBuffer_TouchPanel = new byte[64];
-        public int[] HWMonitorInfos = new int[27];
+        private byte[] OutputReportBuffer = new byte[HidDataLength];
+        private byte[] InputReportBuffer = new byte[HidDataLength];
+        private byte[] InputReportBuffer_TouchPanel = new byte[HidDataLength];
+        public int[] HWMonitorInfos = new int[(int)enum_HWMonitorInfo.end];
 
         private byte CurrentDisplayMode = 0xff;
 
@@ -529,8 +529,8 @@ namespace TorvoTec
             }
 
             //New values send always also need modify GUI.
-            HMI_SetInfo((byte)CMD.SEND_HOST_CPU_INFO, 32, bufferParam);
-            return HMI_SetInfo((byte)CMD.SEND_HOST_GPU_INFO, 32, bufferParam2);
+            HMI_SetInfo((byte)CMD.SEND_HOST_CPU_INFO, (uint)CMD_LENGTH.SEND_HOST_CPU_INFO_LENGTH, bufferParam);
+            return HMI_SetInfo((byte)CMD.SEND_HOST_GPU_INFO, (uint)CMD_LENGTH.SEND_HOST_GPU_INFO_LENGTH, bufferParam2);
         }
         public bool SendHostCpuInfo(uint usage, uint temperature, uint frequency)
         {
@@ -598,12 +598,12 @@ namespace TorvoTec
             string numberImagePath = this.ImagePath + "\\HWMonitor\\number\\";
             string titleImagePath = this.ImagePath + "\\HWMonitor\\title\\";
             string unitImagePath = this.ImagePath + "\\HWMonitor\\unit\\";
-            if (screenOnOff.Length < 27)
+            if (screenOnOff.Length < (int)enum_HWMonitorInfo.end)
             {
                 return false;
             }
 
-            for (int i = 0; i < 27; i++)
+            for (int i = 0; i < (int)enum_HWMonitorInfo.end; i++)
             {
                 if (screenOnOff[i] == 4)
                 {
@@ -679,7 +679,7 @@ namespace TorvoTec
                     }
                 }
                 //Title
-                for (int i = 0; i < 27; i++)
+                for (int i = 0; i < (int)enum_HWMonitorInfo.end; i++)
                 {
                     string titleName = title;
                     titleName += (i + 11).ToString("D2");
@@ -697,7 +697,7 @@ namespace TorvoTec
             {
                 screen1OnOff[i] = screenOnOff[i];
             }
-            for (int i = 0; i < 27 - 16; i++)
+            for (int i = 0; i < (int)enum_HWMonitorInfo.end - 16; i++)
             {
                 screen2OnOff[i] = screenOnOff[i + 16];
             }
@@ -1381,9 +1381,9 @@ namespace TorvoTec
                 bool ret = false;
                 CMD_CODE = 0;
                 DATA_LEN = 0;
-                parameter = new byte[64];
+                parameter = new byte[HidDataLength];
                 int count = 0;
-                byte[] readBuffer = new byte[64];
+                byte[] readBuffer = new byte[HidDataLength];
                 while (ret == false && count++ < 10)
                 {
                     ret = ReadInputReport(out readBuffer);
@@ -1404,10 +1404,10 @@ namespace TorvoTec
         {
             lock (Lock_HID)
             {
-                Array.Clear(OutputReportBuffer, 0, 64);
+                Array.Clear(OutputReportBuffer, 0, HidDataLength);
                 OutputReportBuffer[0] = 1;
                 Array.Copy(Data, 0, OutputReportBuffer, 1, length);
-                bool ret = HID_Basic.SetOutputReport(device, OutputReportBuffer, 64) == 1;
+                bool ret = HID_Basic.SetOutputReport(device, OutputReportBuffer, HidDataLength) == 1;
                 return ret;
             }
         }
@@ -1416,10 +1416,10 @@ namespace TorvoTec
         {
             lock (Lock_HID)
             {
-                Data = new byte[64];
+                Data = new byte[HidDataLength];
                 //Read the Input report
                 InputReportBuffer[0] = 1;
-                bool ret = HID_Basic.GetInputReport(device, InputReportBuffer, 64) == 1;
+                bool ret = HID_Basic.GetInputReport(device, InputReportBuffer, HidDataLength) == 1;
                 Array.Copy(InputReportBuffer, 0, Data, 0, Data.Length);
                 return ret;
             }
@@ -1489,7 +1489,7 @@ namespace TorvoTec
                 InputReportBuffer[0] = 1;
 
                 //Touch Panel
-                ret = ReadDeviceInput(device, InputReportBuffer_TouchPanel, 64) == 1;
+                ret = ReadDeviceInput(device, InputReportBuffer_TouchPanel, HidDataLength) == 1;
                 if (InputReportBuffer_TouchPanel[2] != TouchPanel_CurrentModeIndex)
                 {
                     TouchPanel_CurrentModeIndex = InputReportBuffer_TouchPanel[2];
@@ -1884,8 +1884,8 @@ namespace TorvoTec
         public bool Set_HeartBeat_NUC126()
         {
             int ret = 1;
-            byte[] OutputReport = new byte[64];
-            byte[] InputReport = new byte[64];
+            byte[] OutputReport = new byte[HidDataLength];
+            byte[] InputReport = new byte[HidDataLength];
             for (int i = 0; i < OutputReport.Length; i++)
             {
                 OutputReport[i] = 0xcc;
@@ -1903,8 +1903,8 @@ namespace TorvoTec
         public bool Set_USBPortSwitch(bool isUart)
         {
             int ret = 1;
-            byte[] OutputReport = new byte[64];
-            byte[] InputReport = new byte[64];
+            byte[] OutputReport = new byte[HidDataLength];
+            byte[] InputReport = new byte[HidDataLength];
             for (int i = 0; i < OutputReport.Length; i++)
             {
                 OutputReport[i] = 0xcc;
@@ -1921,8 +1921,8 @@ namespace TorvoTec
         public bool Set_BTBPortSwitch(bool isUart)
         {
             int ret = 1;
-            byte[] OutputReport = new byte[64];
-            byte[] InputReport = new byte[64];
+            byte[] OutputReport = new byte[HidDataLength];
+            byte[] InputReport = new byte[HidDataLength];
             for (int i = 0; i < OutputReport.Length; i++)
             {
                 OutputReport[i] = 0xcc;
